@@ -1,0 +1,9 @@
+namespace CoreMore.Actions
+{
+    public enum ViewModeType
+    {
+        Icon,
+        IconWithText,
+        Text
+    }
+}

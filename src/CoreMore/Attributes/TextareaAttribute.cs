@@ -1,0 +1,8 @@
+using System;
+
+namespace CoreMore.Attributes
+{
+    public class TextareaAttribute : Attribute
+    {
+    }
+}

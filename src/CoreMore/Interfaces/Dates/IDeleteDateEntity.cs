@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore.Dates
+{
+    public interface IDeleteDateEntity
+    {
+        DateTimeOffset? DeleteDate { get; set; }
+    }
+}

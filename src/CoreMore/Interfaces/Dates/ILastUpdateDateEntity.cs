@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore.Dates
+{
+    public interface ILastUpdateDateEntity
+    {
+        DateTimeOffset? LastUpdateDate { get; set; }
+    }
+}

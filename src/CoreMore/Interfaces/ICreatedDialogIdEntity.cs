@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore
+{
+    public interface ICreatedDialogIdEntity
+    {
+        Guid CreatedDialogId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore
+{
+    public interface IDiscussionDialogIdEntity
+    {
+        Guid DiscussionDialogId { get; set; }
+    }
+}

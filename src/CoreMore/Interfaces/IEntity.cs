@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore
+{
+    public interface IEntity
+    {
+        Guid Id { get; set; }
+    }
+}

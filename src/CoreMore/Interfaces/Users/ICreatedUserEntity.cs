@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreMore.Users
+{
+    public interface ICreatedUserEntity
+    {
+        Guid CreatedUserId { get; set; }
+    }
+}

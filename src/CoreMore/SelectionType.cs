@@ -1,0 +1,11 @@
+using System;
+
+namespace CoreMore.Actions
+{
+    public enum SelectionType
+    {
+        Single,
+        Multi,
+        Independent
+    }
+}

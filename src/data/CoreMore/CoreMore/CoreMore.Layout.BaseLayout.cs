@@ -1,0 +1,9 @@
+namespace CoreMore.Layout
+{
+    public class BaseLayout
+    {
+
+        public LayoutType LayoutType { set; get; }
+    }
+
+}

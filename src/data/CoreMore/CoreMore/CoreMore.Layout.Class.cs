@@ -1,0 +1,12 @@
+namespace CoreMore.Layout
+{
+    public class Col : Div
+    {
+        public Col(params Div[] childs) : base(Css.From(Class.ColSm), childs)
+        {
+        }
+    }
+
+
+
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace CoreMore
+{
+    /// <summary>
+    /// Сортировка
+    /// </summary>
+    public class SortField
+    {
+        public string Code { set; get; }
+
+        public string Name { set; get; }
+
+        public SortType Type { set; get; }
+    }
+
+
+
+}

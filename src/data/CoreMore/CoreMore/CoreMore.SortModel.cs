@@ -1,0 +1,23 @@
+using System;
+
+namespace CoreMore
+{
+    /// <summary>
+    /// Сортировка
+    /// </summary>
+    public class SortModel
+    {
+        public string Field { set; get; }
+
+        public SortType Type { set; get; }
+    }
+
+    public enum SortType
+    {
+        Asc,
+        Desc
+    }
+
+
+
+}

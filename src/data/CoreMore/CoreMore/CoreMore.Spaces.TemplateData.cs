@@ -1,0 +1,9 @@
+namespace CoreMore.TemplateData
+{
+    public enum OutputType
+    {
+        PDF,
+
+    }
+
+}
