@@ -961,14 +961,14 @@ namespace CoreMore
                 {
                     var res11 = SetRequestFilters(query, (JArray) filter[1], entityType, parameters, true);
                     query = res11.query;
-                    var error1 = res11.error;
+                    var error1 = "!(" + res11.error + ")";
                     var code1 = res11.code;
                     if (code1 != ResultCode.Success)
                     {
                         return (query, string.Empty, code1);
                     }
 
-                    return (query, error1 ?? "", ResultCode.Success);
+                    return (@not ? query : query.Where(error1, parameters.ToArray()), error1, ResultCode.Success);
                 }
 
                 var tHelp = this.typeEntity;

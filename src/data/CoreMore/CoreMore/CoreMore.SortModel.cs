@@ -12,12 +12,6 @@ namespace CoreMore
         public SortType Type { set; get; }
     }
 
-    public enum SortType
-    {
-        Asc,
-        Desc
-    }
-
 
 
 }

@@ -30,7 +30,7 @@ namespace CoreMore.TemplateData
             TemplateEntity template = null;
 
             if (templateKey != null && templateKey == "Template")
-                template = new TemplateEntity { Id = "Template", Content = File.ReadAllText("Template.cshtml") };
+                template = new TemplateEntity { Id = "Template", Content = System.IO.File.ReadAllText("Template.cshtml") };
 
          
 

@@ -62,7 +62,7 @@ namespace CoreMore
         /// <summary>
         /// Переопределение функции получения запроса с системными фильтрами
         /// </summary>
-        protected override (IQueryable<TEntity> query, string error, ResultCode resultCode) BaseQueryWithSystemFilterAsync(IQueryable<TEntity> query, JArray filter)
+        protected override (IQueryable<TEntity> query, string error, ResultCode code) BaseQueryWithSystemFilterAsync(IQueryable<TEntity> query, JArray filter)
         {
             var error = string.Empty;
             var res = ResultCode.Success;
@@ -93,7 +93,7 @@ namespace CoreMore
             return obj;
         }
 
-        protected override async Task<(ResultCode resultCode, string error)> CheckParentAccessAsync(JObject jObj, TEntity entity)
+        protected override async Task<(ResultCode code, string error)> CheckParentAccessAsync(JObject jObj, TEntity entity)
         {
             //id родителя
             (var parentId, var resultCode, var error) = ParseParentId(jObj);

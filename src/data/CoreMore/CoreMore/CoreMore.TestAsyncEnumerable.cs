@@ -24,7 +24,7 @@ namespace CoreMore
             get { return new TestAsyncQueryProvider<T>(this); }
         }
 
-        public IAsyncEnumerator<T> GetEnumerator()
+        public IAsyncEnumerator<T> GetAsyncEnumerator(CancellationToken cancellationToken = default)
         {
             return new TestAsyncEnumerator<T>(this.AsEnumerable().GetEnumerator());
         }
@@ -46,6 +46,12 @@ namespace CoreMore
             _inner.Dispose();
         }
 
+        public ValueTask DisposeAsync()
+        {
+            Dispose();
+            return default;
+        }
+
         public T Current
         {
             get { return _inner.Current; }
@@ -57,6 +63,11 @@ namespace CoreMore
         public Task<bool> MoveNext(CancellationToken cancellationToken)
         {
             return Task.FromResult(_inner.MoveNext());
+        }
+
+        public ValueTask<bool> MoveNextAsync()
+        {
+            return new ValueTask<bool>(MoveNext(CancellationToken.None).Result);
         }
     }
 

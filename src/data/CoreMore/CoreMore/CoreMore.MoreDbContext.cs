@@ -1,0 +1,28 @@
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+
+namespace CoreMore
+{
+    /// <summary>
+    /// Базовый контекст. Для IConcurrencyEntity версия записи - xmin Postgres
+    /// </summary>
+    public class MoreDbContext<TDbContext> : DbContext
+        where TDbContext : DbContext
+    {
+        public MoreDbContext(DbContextOptions<TDbContext> options) : base(options)
+        {
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            base.OnModelCreating(modelBuilder);
+
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(c => typeof(IConcurrencyEntity).IsAssignableFrom(c.ClrType)).ToList())
+            {
+                var entity = modelBuilder.Entity(entityType.ClrType);
+                entity.Ignore(nameof(IConcurrencyEntity.ConcurrencyStamp));
+                entity.Property(PostgresSettings.Xmin).IsRowVersion();
+            }
+        }
+    }
+}

@@ -1,9 +1,0 @@
-namespace CoreMore.TemplateData
-{
-    public enum OutputType
-    {
-        PDF,
-
-    }
-
-}
