@@ -47,10 +47,11 @@ namespace TB.ComponentModel
             try
             {
                 var converter = TypeDescriptor.GetConverter(type);
+                var valueConverter = TypeDescriptor.GetConverter(value);
                 if (converter.CanConvertFrom(value.GetType()))
                     result = converter.ConvertFrom(null, CultureInfo.InvariantCulture, value);
-                else if (TypeDescriptor.GetConverter(value).CanConvertTo(type))
-                    result = TypeDescriptor.GetConverter(value).ConvertTo(null, CultureInfo.InvariantCulture, value, type);
+                else if (valueConverter.CanConvertTo(type))
+                    result = valueConverter.ConvertTo(null, CultureInfo.InvariantCulture, value, type);
                 else
                     result = converter.ConvertFromInvariantString(value.ToString());
 

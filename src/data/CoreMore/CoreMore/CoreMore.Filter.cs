@@ -1,24 +1,12 @@
 namespace CoreMore
 {
     /// <summary>
-    /// Фильтр
+    /// Фильтр: условие, отмеченное FilterAttributte
     /// </summary>
-    public class Filter
+    public class Filter : Predicate
     {
-        public Filter(string code, string name)
+        public Filter(string code, string name) : base(code, name)
         {
-            Code = code;
-            Name = name;
         }
-
-        /// <summary>
-        /// Код
-        /// </summary>
-        public string Code { set; get; }
-
-        /// <summary>
-        /// Наименование
-        /// </summary>
-        public string Name { set; get; }
     }
 }

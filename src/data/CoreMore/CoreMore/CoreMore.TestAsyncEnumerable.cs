@@ -67,7 +67,7 @@ namespace CoreMore
 
         public ValueTask<bool> MoveNextAsync()
         {
-            return new ValueTask<bool>(MoveNext(CancellationToken.None).Result);
+            return new ValueTask<bool>(MoveNext(CancellationToken.None));
         }
     }
 
