@@ -10,8 +10,8 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllers().AddNewtonsoftJson();
 builder.Services.AddDbContext<NotesContext>(o => o.UseNpgsql(builder.Configuration.GetConnectionString("Notes")));
 builder.Services.AddHttpClient("pdf", c => c.BaseAddress = new Uri(builder.Configuration["PdfServiceUrl"]));
-builder.Services.AddAuthentication(HeaderAuthenticationHandler.Scheme)
-    .AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>(HeaderAuthenticationHandler.Scheme, null);
+builder.Services.AddAuthentication(HeaderAuthenticationHandler.SchemeName)
+    .AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>(HeaderAuthenticationHandler.SchemeName, null);
 
 var app = builder.Build();
 using (var scope = app.Services.CreateScope())

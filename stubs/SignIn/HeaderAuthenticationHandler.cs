@@ -11,7 +11,7 @@ namespace SignIn
 {
     public class HeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
-        public const string Scheme = "Header";
+        public const string SchemeName = "Header";
 
         public HeaderAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
             : base(options, logger, encoder)
@@ -23,8 +23,8 @@ namespace SignIn
             if (!Request.Headers.TryGetValue("X-User-Id", out var userId))
                 return Task.FromResult(AuthenticateResult.NoResult());
 
-            var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, userId.ToString()) }, Scheme);
-            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), Scheme)));
+            var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, userId.ToString()) }, SchemeName);
+            return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
         }
     }
 }
