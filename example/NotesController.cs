@@ -20,7 +20,8 @@ namespace CoreMore.Example
             Count = notes => new ExecuteActionResult { Type = ActionResultType.Message, Message = $"{notes.Count} selected" };
             Print = async param =>
             {
-                var note = await BaseQueryWithFiltersAsync(new JArray { "Id", "=", param["id"] }).query.FirstOrDefaultAsync();
+                var found = BaseQueryWithFiltersAsync(new JArray { "Id", "=", param["id"] });
+                var note = found.code == ResultCode.Success ? await found.query.FirstOrDefaultAsync() : null;
                 if (note == null)
                     return new ExecuteActionResult { Code = ResultCode.NotFound };
 
