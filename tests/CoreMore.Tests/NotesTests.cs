@@ -183,6 +183,12 @@ namespace CoreMore.Tests
             Assert.Equal(600, (int)res["code"]);
             Assert.Equal("b", (string)res["data"]["obj"]["text"]);
 
+            note = await New("{'text':'garden','items':['old']}");
+            res = await Post("SetState", $"{{'objectId':'{note["id"]}','concurrencyStamp':{note["concurrencyStamp"]},'object':{{'items':[{{'text':'rake'}},'hoe']}}}}");
+            Assert.Equal(200, (int)res["code"]);
+            Assert.Equal(new[] { "hoe", "rake" }, res["data"]["obj"]["items"].Select(c => (string)c["text"]).OrderBy(c => c));
+            var got = await Post("get", $"{{'filter':['id','=','{note["id"]}']}}");
+            Assert.Equal(new[] { "hoe", "rake" }, got["data"].Single()["items"].Select(c => (string)c["text"]).OrderBy(c => c));
             Assert.Equal(404, (int)(await Post("SetState", $"{{'objectId':'{Guid.NewGuid()}','object':{{'text':'c'}}}}"))["code"]);
             Assert.Equal(404, (int)(await Post("SetState", $"{{'objectId':'{note["id"]}','object':{{'text':'c'}}}}", Guid.NewGuid()))["code"]);
             Assert.Equal(501, (int)(await Post("SetState", "{'objectId':'abc','object':{'text':'c'}}"))["code"]);

@@ -4,7 +4,8 @@ using Microsoft.EntityFrameworkCore;
 namespace CoreMore
 {
     /// <summary>
-    /// Базовый контекст. Для IConcurrencyEntity версия записи - xmin Postgres
+    /// Базовый контекст. Для IConcurrencyEntity версия записи - xmin Postgres.
+    /// Id у IEntity задаёт библиотека (EntityFilter), а не база: новые дочерние записи добавляются, а не обновляются
     /// </summary>
     public class MoreDbContext<TDbContext> : DbContext
         where TDbContext : DbContext
@@ -22,6 +23,11 @@ namespace CoreMore
                 var entity = modelBuilder.Entity(entityType.ClrType);
                 entity.Ignore(nameof(IConcurrencyEntity.ConcurrencyStamp));
                 entity.Property(PostgresSettings.Xmin).IsRowVersion();
+            }
+
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(c => typeof(IEntity).IsAssignableFrom(c.ClrType)).ToList())
+            {
+                modelBuilder.Entity(entityType.ClrType).Property(nameof(IEntity.Id)).ValueGeneratedNever();
             }
         }
     }
