@@ -62,6 +62,7 @@ namespace CoreMore
             return query;
         }
 
+        [Authorize]
         [HttpPost("ExecuteAction")]
         public virtual async Task<ActionResult> ExecuteAction([FromBody] ExecuteActionModel model)
         {
@@ -244,7 +245,10 @@ namespace CoreMore
 
 
             var res = await Save(obj, new GetModel(), pkValue);
-            obj = await AfterInsertAsync(obj);
+            if (_saved)
+            {
+                obj = await AfterInsertAsync(obj);
+            }
             return res;
         }
 
@@ -302,8 +306,19 @@ namespace CoreMore
         /// <returns></returns>
         public virtual async Task<ActionResult> Delete([FromBody] JArray filter)
         {
-            var query = GetQueryForDeleteAsync(filter).query;
-            var items = await query.ToListAsync();
+            var res = GetQueryForDeleteAsync(filter);
+            if (res.code != ResultCode.Success)
+            {
+                return Ok(new
+                {
+                    status = "error",
+                    code = ResultCode.ErrorConverting,
+                    text = res.error
+                });
+            }
+
+            var query = res.query;
+            var items = filter?.Count() > 0 ? await query.ToListAsync() : new List<TEntity>();
             if (items.Count() == 0)
             {
                 return Ok(new
@@ -461,7 +476,7 @@ namespace CoreMore
             var fields = find.fields;
             var lst = find.listOfConditions;
 
-            for (int i = 0; i < fields.Count(); i++)
+            for (int i = 0; i < lst.Count(); i++)
             {
                 foreach (var c in lst[i].Where(c => c.Item2 == ExpressionType.Equal && (c.Item3 == "null" || c.Item3 == "Empty")))
                 {
@@ -1078,7 +1093,7 @@ namespace CoreMore
                     }
                     case "in":
 
-                        conditions = conditions + $"@{parameters.Count()}.Contains({property.Name})";
+                        conditions = conditions + $"@{parameters.Count()}.Contains({parameterKeys})";
                         var values = (IList) Activator.CreateInstance(typeof(List<>).MakeGenericType(property.PropertyType));
                         foreach (var fildValue in (JArray) filter[i + 1])
                         {
@@ -1286,6 +1301,8 @@ namespace CoreMore
                             {
                                 return (fields, res.error);
                             }
+
+                            fields.AddRange(res.fields);
                         }
                     }
                     else if (property.PropertyType.IsGenericType &&
@@ -1306,7 +1323,7 @@ namespace CoreMore
 
                         var parentProperty = pp[0];
                         var childIdProperty = type.GetProperties().Where(c => c.Name.ToLower() == (parentProperty.Name + "Id").ToLower()).FirstOrDefault();
-                        if (parentProperty == null)
+                        if (childIdProperty == null)
                         {
                             return (fields, $"{type.FullName} not have {t.FullName}Id");
                         }
@@ -1320,6 +1337,12 @@ namespace CoreMore
                             childIdProperty.SetValue(childValue, pkValue);
                             var res = UpdateObjectFromJObject(parentValue, childValue,
                                 fieldValueChild, model, p + property.Name);
+                            if (!string.IsNullOrEmpty(res.error))
+                            {
+                                return (fields, res.error);
+                            }
+
+                            fields.AddRange(res.fields);
                             values.Add(childValue);
                         }
 
@@ -1411,6 +1434,7 @@ namespace CoreMore
             try
             {
                 await _context.SaveChangesAsync();
+                _saved = true;
             }
             catch (DbUpdateConcurrencyException e)
             {
@@ -1476,6 +1500,7 @@ namespace CoreMore
         [DisplayName(typeof(Resources), "Редактировать")]
         public Action Edit { get; set; }
 
+        [Authorize]
         [HttpPost("SetState")]
         public virtual async Task<ActionResult> SetState([FromBody] SetStateModel model)
         {
@@ -1558,7 +1583,10 @@ namespace CoreMore
 
             var res1 = await Save(obj, new GetModel(), model.ObjectId);
 
-            obj = await AfterUpdateAsync(obj, changeKey);
+            if (_saved)
+            {
+                obj = await AfterUpdateAsync(obj, changeKey);
+            }
             return res1;
         }
 
@@ -1590,6 +1618,11 @@ namespace CoreMore
         protected List<SortField> SortFields { get; set; }
         protected string sortPropertyName { get; set; }
         private Guid _currentUserId;
+
+        /// <summary>
+        /// Запись сохранена в базу последним вызовом Save
+        /// </summary>
+        private bool _saved;
 
         protected Guid CurrentUserId
         {

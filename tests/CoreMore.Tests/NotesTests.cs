@@ -1,4 +1,10 @@
+using System.Linq.Expressions;
+using System.Security.Claims;
 using CoreMore.Example;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,6 +26,11 @@ namespace CoreMore.Tests
             return _app.Post("api/notes/" + action, body, user ?? _user);
         }
 
+        private Task<HttpResponseMessage> Anonymous(string action, string body)
+        {
+            return _app.App.CreateClient().PostAsync("api/notes/" + action, new StringContent(body, System.Text.Encoding.UTF8, "application/json"));
+        }
+
         private async Task<JToken> New(string body)
         {
             var res = await Post("new", body);
@@ -32,6 +43,27 @@ namespace CoreMore.Tests
             var res = await Post("get", body, user);
             Assert.Equal(200, (int)res["code"]);
             return res["data"].Select(c => (string)c["text"]).ToArray();
+        }
+
+        /// <summary>
+        /// NotesController called directly as a host's subclass: it counts its after-update hook and has a predicate on a boolean member.
+        /// </summary>
+        private class HookedNotesController : NotesController
+        {
+            public int Updated;
+
+            public HookedNotesController(IServiceProvider services, Guid user) : base(services.GetRequiredService<NotesContext>(), services.GetRequiredService<IConfiguration>(), null)
+            {
+                ControllerContext.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, user.ToString()) })) };
+            }
+
+            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue;
+
+            protected override async Task<Note> AfterUpdateAsync(Note obj, Note oldObj = null)
+            {
+                Updated++;
+                return obj;
+            }
         }
 
         private void SeedNumbers(int count)
@@ -70,8 +102,12 @@ namespace CoreMore.Tests
             Assert.Equal(500, (int)res["code"]);
             Assert.Equal("DeleteDate not found in FieldStates of CoreMore.Example.Note", (string)res["text"]);
 
-            var response = await _app.App.CreateClient().PostAsync("api/notes/new", new StringContent("{}", System.Text.Encoding.UTF8, "application/json"));
-            Assert.Equal(401, (int)response.StatusCode);
+            res = await Post("new", "{'items':[{'nope':1}]}");
+            Assert.Equal(500, (int)res["code"]);
+            Assert.Equal("Property Nope not found in CoreMore.Example.Item", (string)res["text"]);
+            Assert.Equal(501, (int)(await Post("new", "{'template':{'output':'bogus'}}"))["code"]);
+
+            Assert.Equal(401, (int)(await Anonymous("new", "{}")).StatusCode);
         }
 
         [Fact]
@@ -114,6 +150,7 @@ namespace CoreMore.Tests
             Assert.Equal(new[] { "n5", "n1" }, await Texts("{'filter':[['number','<',2],'or',['number','>',4]]}"));
             Assert.Equal(new[] { "n5", "n4" }, await Texts("{'filter':['!',['number','<=',3]]}"));
             Assert.Equal(new[] { "n4", "n2" }, await Texts("{'filter':[['number','in',[2,3,4]],'and',['!',['text','=','n3']]]}"));
+            Assert.Empty(await Texts("{'filter':['template.output','in',['Pdf']]}"));
         }
 
         [Fact]
@@ -157,6 +194,10 @@ namespace CoreMore.Tests
             res = await Post("get", "{'filters':['Big'],'withCount':true,'onlyCount':true}");
             Assert.Equal(2, (long)res["rowCount"]);
             Assert.Null(res["data"]);
+
+            using var scope = _app.App.Services.CreateScope();
+            var got = (OkObjectResult)await new HookedNotesController(scope.ServiceProvider, _user).Get(new GetModel { RequestSourceType = RequestSourceType.Predicate, RequestSourceCode = "WithNumber", WithCount = true });
+            Assert.Equal(12L, JObject.FromObject(got.Value)["rowCount"]);
         }
 
         [Fact]
@@ -183,6 +224,15 @@ namespace CoreMore.Tests
             Assert.Equal(600, (int)res["code"]);
             Assert.Equal("b", (string)res["data"]["obj"]["text"]);
 
+            using (var scope = _app.App.Services.CreateScope())
+            {
+                var controller = new HookedNotesController(scope.ServiceProvider, _user);
+                await controller.SetState(new SetStateModel { ObjectId = (string)note["id"], ConcurrencyStamp = (uint)note["concurrencyStamp"], Object = JObject.Parse("{'text':'c'}") });
+                Assert.Equal(0, controller.Updated);
+                await controller.SetState(new SetStateModel { ObjectId = (string)note["id"], ConcurrencyStamp = (uint)res["data"]["obj"]["concurrencyStamp"], Object = JObject.Parse("{'text':'c'}") });
+                Assert.Equal(1, controller.Updated);
+            }
+
             note = await New("{'text':'garden','items':['old']}");
             res = await Post("SetState", $"{{'objectId':'{note["id"]}','concurrencyStamp':{note["concurrencyStamp"]},'object':{{'items':[{{'text':'rake'}},'hoe']}}}}");
             Assert.Equal(200, (int)res["code"]);
@@ -192,6 +242,7 @@ namespace CoreMore.Tests
             Assert.Equal(404, (int)(await Post("SetState", $"{{'objectId':'{Guid.NewGuid()}','object':{{'text':'c'}}}}"))["code"]);
             Assert.Equal(404, (int)(await Post("SetState", $"{{'objectId':'{note["id"]}','object':{{'text':'c'}}}}", Guid.NewGuid()))["code"]);
             Assert.Equal(501, (int)(await Post("SetState", "{'objectId':'abc','object':{'text':'c'}}"))["code"]);
+            Assert.Equal(401, (int)(await Anonymous("SetState", $"{{'objectId':'{note["id"]}','object':{{'text':'c'}}}}")).StatusCode);
         }
 
         [Fact]
@@ -203,6 +254,11 @@ namespace CoreMore.Tests
             Assert.Equal(200, (int)res["code"]);
             Assert.NotNull((string)res["data"][0]["deleteDate"]);
             Assert.Equal(404, (int)(await Post("delete", $"['id','=','{note["id"]}']"))["code"]);
+
+            await New("{'text':'kept'}");
+            Assert.Equal(501, (int)(await Post("delete", "['nope','=',1]"))["code"]);
+            Assert.Equal(404, (int)(await Post("delete", "[]"))["code"]);
+            Assert.Equal(new[] { "kept" }, await Texts("{}"));
         }
 
         [Fact]
@@ -213,6 +269,7 @@ namespace CoreMore.Tests
             res = await Post("ExecuteAction", "{'action':'Count','params':[{'id':1},{'id':2}]}");
             Assert.Equal("2 selected", (string)res["message"]);
             Assert.Equal(903, (int)(await Post("ExecuteAction", "{'action':'Nope','params':{}}"))["code"]);
+            Assert.Equal(401, (int)(await Anonymous("ExecuteAction", "{'action':'Hello','params':{'text':'world'}}")).StatusCode);
         }
 
         [Fact]
