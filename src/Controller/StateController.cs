@@ -476,7 +476,7 @@ namespace CoreMore
             var fields = find.fields;
             var lst = find.listOfConditions;
 
-            for (int i = 0; i < lst.Count(); i++)
+            for (int i = 0; i < fields.Count(); i++)
             {
                 foreach (var c in lst[i].Where(c => c.Item2 == ExpressionType.Equal && (c.Item3 == "null" || c.Item3 == "Empty")))
                 {
@@ -567,6 +567,7 @@ namespace CoreMore
                 }
 
                 fields.Add(prefix + expm.Member.Name);
+                listOfConditions.Add(new List<Tuple<string, ExpressionType, string>>());
                 return (fields, listOfConditions, true, prefix + expm.Member.Name);
             }
             else  if (exp.NodeType == ExpressionType.Constant)
@@ -603,6 +604,7 @@ namespace CoreMore
                 foreach (var f in fieldNotList)
                 {
                     fields.Add("!" + f);
+                    listOfConditions.Add(new List<Tuple<string, ExpressionType, string>>());
                 }
 
                 return (fields, listOfConditions, false, string.Empty);

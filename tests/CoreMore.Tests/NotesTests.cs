@@ -57,7 +57,7 @@ namespace CoreMore.Tests
                 ControllerContext.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, user.ToString()) })) };
             }
 
-            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue;
+            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue && !(c.Text == null);
 
             protected override async Task<Note> AfterUpdateAsync(Note obj, Note oldObj = null)
             {
