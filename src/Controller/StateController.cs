@@ -633,6 +633,11 @@ namespace CoreMore
                         var whereWhere = FindEnableByPredicate(expCall.Arguments[1]);
                         break;
                     }
+                    default:
+                    {
+                        listOfConditions.Add(new List<Tuple<string, ExpressionType, string>>());
+                        break;
+                    }
                 }
 
                 fields.Add(expCall.Method.Name + "(" + expCall.Arguments[0] + ")");

@@ -46,7 +46,7 @@ namespace CoreMore.Tests
         }
 
         /// <summary>
-        /// NotesController called directly as a host's subclass: it counts its after-update hook and has a predicate on a boolean member.
+        /// NotesController called directly as a host's subclass: it counts its after-update hook and has a predicate of a boolean member, a negation and a call.
         /// </summary>
         private class HookedNotesController : NotesController
         {
@@ -57,7 +57,7 @@ namespace CoreMore.Tests
                 ControllerContext.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, user.ToString()) })) };
             }
 
-            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue && !(c.Text == null);
+            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue && !(c.Text == null) || c.Items.Any();
 
             protected override async Task<Note> AfterUpdateAsync(Note obj, Note oldObj = null)
             {
