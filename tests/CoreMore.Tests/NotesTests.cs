@@ -57,7 +57,7 @@ namespace CoreMore.Tests
                 ControllerContext.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, user.ToString()) })) };
             }
 
-            public Expression<Func<Note, bool>> WithNumber { get; set; } = c => c.Number.HasValue && !(c.Text == null) || c.Items.Any();
+            public Expression<Func<Note, bool>> NumberedWithTextOrWithItems { get; set; } = c => c.Number.HasValue && !(c.Text == null) || c.Items.Any();
 
             protected override async Task<Note> AfterUpdateAsync(Note obj, Note oldObj = null)
             {
@@ -196,7 +196,7 @@ namespace CoreMore.Tests
             Assert.Null(res["data"]);
 
             using var scope = _app.App.Services.CreateScope();
-            var got = (OkObjectResult)await new HookedNotesController(scope.ServiceProvider, _user).Get(new GetModel { RequestSourceType = RequestSourceType.Predicate, RequestSourceCode = "WithNumber", WithCount = true });
+            var got = (OkObjectResult)await new HookedNotesController(scope.ServiceProvider, _user).Get(new GetModel { RequestSourceType = RequestSourceType.Predicate, RequestSourceCode = "NumberedWithTextOrWithItems", WithCount = true });
             Assert.Equal(12L, JObject.FromObject(got.Value)["rowCount"]);
         }
 
