@@ -126,11 +126,7 @@ namespace CoreMore
             if (filter != null && filter.Count() > 0)
             {
                 var parameters = new List<object>();
-                var res = SetRequestFilters(query, filter, typeEntity, parameters);
-                query = res.query;
-                var error = res.error;
-                var code = res.code;
-                return (query, error, code);
+                return SetRequestFilters(query, filter, typeEntity, parameters);
             }
 
             return (query, string.Empty, ResultCode.Success);
@@ -139,23 +135,11 @@ namespace CoreMore
         protected virtual (IQueryable<TEntity> query, string error, ResultCode code) BaseQueryWithFiltersAsync(
             JArray filter)
         {
-            var res = GetBaseQueryAsync();
+            var query = GetBaseQueryAsync().query;
 
-            var query = res.query;
-            var error = res.error;
-            var code = res.code;
+            query = BaseQueryWithSystemFilterAsync(query, filter).query;
 
-            var res2 = BaseQueryWithSystemFilterAsync(query, filter);
-            query = res2.query;
-            error = res2.error;
-            code = res2.code;
-
-            var res1 = BaseQueryWithRequestFilterAsync(query, filter);
-            query = res1.query;
-            error = res1.error;
-            code = res1.code;
-
-            return (query, error, code);
+            return BaseQueryWithRequestFilterAsync(query, filter);
         }
 
         [DisplayName(typeof(Resources), "Добавить")]
@@ -281,11 +265,7 @@ namespace CoreMore
         protected virtual (IQueryable<TEntity> query, string error, ResultCode code) GetQueryForDeleteAsync(
             JArray filter)
         {
-            var res = BaseQueryWithFiltersAsync(filter);
-            var query = res.query;
-            var error = res.error;
-            var code = res.code;
-            return (query, error, code);
+            return BaseQueryWithFiltersAsync(filter);
         }
 
         /// <summary>
@@ -409,12 +389,9 @@ namespace CoreMore
         protected virtual List<FieldState> ChangeFieldsState(List<FieldState> fieldsState, Object obj, GetModel model)
         {
             var predicate = Extensions.GetPredicate(model);
-            var enabled = new List<string>();
+            var enabled = GetEnabled(this, predicate);
             var visible = new List<string>();
-            enabled = GetEnabled(this, predicate);
-            var changeFieldsResult = ChangeFieldsStateVisibleEnable(fieldsState, enabled, visible, model);
-            enabled = changeFieldsResult.enabled;
-            visible = changeFieldsResult.visible;
+            (enabled, visible) = ChangeFieldsStateVisibleEnable(fieldsState, enabled, visible, model);
 
             if (enabled.Count() > 0)
             {
@@ -553,19 +530,6 @@ namespace CoreMore
                     prefix += expFirst ? expFieldList[0] + "." : "";
                 }
 
-                if (expm.Member.MemberType == MemberTypes.Field)
-                {
-                    var expfld = (FieldInfo)expm.Member;
-                }
-                else
-                {
-                    var expp = (PropertyInfo)expm.Member;
-                    if (expp.PropertyType.IsGenericType)
-                    {
-                        var t = expp.PropertyType.GenericTypeArguments[0];
-                    }
-                }
-
                 fields.Add(prefix + expm.Member.Name);
                 listOfConditions.Add(new List<Tuple<string, ExpressionType, string>>());
                 return (fields, listOfConditions, true, prefix + expm.Member.Name);
@@ -593,7 +557,6 @@ namespace CoreMore
             }
             else  if (exp.NodeType == ExpressionType.Parameter)
             {
-                var expParams = (ParameterExpression)exp;
                 return (fields, listOfConditions, false, string.Empty);
             }
             else  if (exp.NodeType == ExpressionType.Not)
@@ -621,16 +584,14 @@ namespace CoreMore
                         listOfConditions.Add(new List<Tuple<string, ExpressionType, string>>()
                             {new Tuple<string, ExpressionType, string>("", exp.NodeType, "")});
 
-                        var countArray = FindEnableByPredicate(expCall.Arguments[0]);
-                        oneField = countArray.oneField;
+                        oneField = FindEnableByPredicate(expCall.Arguments[0]).oneField;
 
                         break;
                     }
                     case "Where":
                     {
-                        var whereArray = FindEnableByPredicate(expCall.Arguments[0]);
-                        oneField = whereArray.oneField;
-                        var whereWhere = FindEnableByPredicate(expCall.Arguments[1]);
+                        oneField = FindEnableByPredicate(expCall.Arguments[0]).oneField;
+                        FindEnableByPredicate(expCall.Arguments[1]);
                         break;
                     }
                     default:
@@ -647,8 +608,7 @@ namespace CoreMore
             {
                 var expLambda = (LambdaExpression)exp;
                 var find = FindEnableByPredicate(expLambda.Body);
-                var f = find.fields;
-                fields.AddRange(f);
+                fields.AddRange(find.fields);
                 return (fields, find.listOfConditions, false, string.Empty);
             }
             else
@@ -674,8 +634,7 @@ namespace CoreMore
         /// <returns></returns>
         protected virtual (IQueryable<TEntity> query, string error, ResultCode code) GetQueryForGetAsync(JArray filter)
         {
-            var res = BaseQueryWithFiltersAsync(filter);
-            return res;
+            return BaseQueryWithFiltersAsync(filter);
         }
 
         protected virtual async Task<IQueryable<TEntity>> GetQueryForGetSearchAsync(IQueryable<TEntity> query,
@@ -1410,8 +1369,6 @@ namespace CoreMore
             }
             else if (!fieldValue.ToString().IsConvertibleTo(property.PropertyType))
             {
-                var type = Nullable.GetUnderlyingType(property.PropertyType);
-                fieldValue.IsConvertibleTo(type);
                 return (null, $"{fieldValue} don't convert to {property.PropertyType.FullName}");
             }
 
@@ -1443,7 +1400,7 @@ namespace CoreMore
                 await _context.SaveChangesAsync();
                 _saved = true;
             }
-            catch (DbUpdateConcurrencyException e)
+            catch (DbUpdateConcurrencyException)
             {
                 var exceptionEntries = _context.ChangeTracker.Entries().Where(c => c.State == EntityState.Added || c.State == EntityState.Modified || c.State == EntityState.Deleted).ToList();
                 foreach (var entry in exceptionEntries)
