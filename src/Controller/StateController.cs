@@ -7,6 +7,7 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using CoreMore;
 using CoreMore.Actions;
@@ -79,31 +80,31 @@ namespace CoreMore
 
             if (actionAttribute.SelectionType == SelectionType.Multi)
             {
-                var parametrs = (JArray) model.Params;
+                var parameters = (JArray) model.Params;
                 if (invoke.ReturnParameter.ParameterType == typeof(Task<ExecuteActionResult>))
                 {
                     var res = await (Task<ExecuteActionResult>) invoke.Invoke(action,
-                        new object[] { parametrs});
+                        new object[] { parameters});
                     return Ok(res);
                 }
 
-                var res1 = (ExecuteActionResult) invoke.Invoke(action,
-                    new object[] { parametrs});
-                return  Ok(res1);
+                var result = (ExecuteActionResult) invoke.Invoke(action,
+                    new object[] { parameters});
+                return  Ok(result);
             }
 
             if (actionAttribute.SelectionType == SelectionType.Single)
             {
-                var parametrs = (JObject) model.Params;
+                var parameters = (JObject) model.Params;
                 if (invoke.ReturnParameter.ParameterType == typeof(Task<ExecuteActionResult>))
                 {
                     var res = await (Task<ExecuteActionResult>) invoke.Invoke(action,
-                        new object[] { parametrs });
+                        new object[] { parameters });
                     return Ok(res);
                 }
 
-                var res1 = (ExecuteActionResult) invoke.Invoke(action, new object[] {parametrs});
-                return Ok(res1);
+                var result = (ExecuteActionResult) invoke.Invoke(action, new object[] {parameters});
+                return Ok(result);
             }
 
             return Ok(new ExecuteActionResult() {Code = ResultCode.ActionNotFound});
@@ -180,8 +181,8 @@ namespace CoreMore
             }
 
             var resCreateNew = CreateNew(typeEntity);
-            var obj = (TEntity) resCreateNew.Item1;
-            var pkValue = resCreateNew.Item2;
+            var obj = (TEntity) resCreateNew.obj;
+            var pkValue = resCreateNew.pkValue;
 
             var updateObject = UpdateObjectFromJObject(pkValue, obj, jObj, new GetModel());
             var fields = updateObject.fields;
@@ -940,19 +941,18 @@ namespace CoreMore
 
                 if (key == "!")
                 {
-                    var res11 = SetRequestFilters(query, (JArray) filter[1], entityType, parameters, true);
-                    query = res11.query;
-                    var error1 = "!(" + res11.error + ")";
-                    var code1 = res11.code;
-                    if (code1 != ResultCode.Success)
+                    var negated = SetRequestFilters(query, (JArray) filter[1], entityType, parameters, true);
+                    query = negated.query;
+                    var negatedConditions = "!(" + negated.error + ")";
+                    if (negated.code != ResultCode.Success)
                     {
-                        return (query, string.Empty, code1);
+                        return (query, string.Empty, negated.code);
                     }
 
-                    return (@not ? query : query.Where(error1, parameters.ToArray()), error1, ResultCode.Success);
+                    return (@not ? query : query.Where(negatedConditions, parameters.ToArray()), negatedConditions, ResultCode.Success);
                 }
 
-                var tHelp = this.typeEntity;
+                var ownerType = this.typeEntity;
                 if (!CustomRequestFilters.ContainsKey(key))
                 {
                     foreach (var fieldKey in key.Split('.'))
@@ -963,14 +963,14 @@ namespace CoreMore
                         }
 
                         var keyProperty = fieldKey.Substring(0, 1).ToUpper() + fieldKey.Substring(1);
-                        property = tHelp.GetProperty(keyProperty);
+                        property = ownerType.GetProperty(keyProperty);
                         if (property == null)
                         {
                             break;
                         }
 
                         parameterKeys += property.Name;
-                        tHelp = property.PropertyType;
+                        ownerType = property.PropertyType;
                     }
 
                     if (property == null)
@@ -985,16 +985,14 @@ namespace CoreMore
             }
             else
             {
-                var res11 = SetRequestFilters(query, (JArray) filter[0], entityType, parameters, true);
-                query = res11.query;
-                var error1 = res11.error;
-                var code1 = res11.code;
-                if (code1 != ResultCode.Success)
+                var first = SetRequestFilters(query, (JArray) filter[0], entityType, parameters, true);
+                query = first.query;
+                if (first.code != ResultCode.Success)
                 {
-                    return (query, string.Empty, code1);
+                    return (query, string.Empty, first.code);
                 }
 
-                conditions = error1 ?? "";
+                conditions = first.error ?? "";
             }
 
             var alias = new Dictionary<string, string>();
@@ -1011,24 +1009,23 @@ namespace CoreMore
                 {
                     case "or":
                     case "and":
-                        var res1 = SetRequestFilters(query, (JArray) filter[i + 1], entityType, parameters, true);
-                        query = res1.query;
-                        var error = res1.error;
-                        var code = res1.code;
-                        if (code != ResultCode.Success)
+                        var next = SetRequestFilters(query, (JArray) filter[i + 1], entityType, parameters, true);
+                        query = next.query;
+                        var nextConditions = next.error;
+                        if (next.code != ResultCode.Success)
                         {
-                            return (query, string.Empty, code);
+                            return (query, string.Empty, next.code);
                         }
 
 
-                        if (!string.IsNullOrEmpty(conditions) && !String.IsNullOrEmpty(error))
+                        if (!string.IsNullOrEmpty(conditions) && !String.IsNullOrEmpty(nextConditions))
                         {
                             conditions = conditions + " " + oper;
                         }
 
-                        if (!string.IsNullOrEmpty(error))
+                        if (!string.IsNullOrEmpty(nextConditions))
                         {
-                            conditions = conditions + " " + error;
+                            conditions = conditions + " " + nextConditions;
                         }
                         break;
                     case "=":
@@ -1047,10 +1044,10 @@ namespace CoreMore
                         conditions = conditions + parameterKeys;
                         var resVal = getValueByPropertyAndValue(property, filter[i + 1]);
                         var val = resVal.val;
-                        var error22 = resVal.error;
-                        if (!string.IsNullOrEmpty(error22))
+                        var valueError = resVal.error;
+                        if (!string.IsNullOrEmpty(valueError))
                         {
-                            return (query, error22, ResultCode.ErrorConverting);
+                            return (query, valueError, ResultCode.ErrorConverting);
                         }
 
                         conditions = conditions + $" {(alias.ContainsKey(oper) ? alias[oper] : oper)} @{parameters.Count()}";
@@ -1061,14 +1058,14 @@ namespace CoreMore
 
                         conditions = conditions + $"@{parameters.Count()}.Contains({parameterKeys})";
                         var values = (IList) Activator.CreateInstance(typeof(List<>).MakeGenericType(property.PropertyType));
-                        foreach (var fildValue in (JArray) filter[i + 1])
+                        foreach (var filterValue in (JArray) filter[i + 1])
                         {
-                            var resVal = getValueByPropertyAndValue(property, fildValue);
+                            var resVal = getValueByPropertyAndValue(property, filterValue);
                             var val = resVal.val;
-                            var error22 = resVal.error;
-                            if (!string.IsNullOrEmpty(error22))
+                            var valueError = resVal.error;
+                            if (!string.IsNullOrEmpty(valueError))
                             {
-                                return (query, error22, ResultCode.ErrorConverting);
+                                return (query, valueError, ResultCode.ErrorConverting);
                             }
 
                             values.Add(val);
@@ -1193,7 +1190,7 @@ namespace CoreMore
             return obj;
         }
 
-        private (object, object) CreateNew(Type type)
+        private (object obj, object pkValue) CreateNew(Type type)
         {
             var obj = Activator.CreateInstance(type);
             object pkValue = null;
@@ -1298,10 +1295,10 @@ namespace CoreMore
                         foreach (var fieldValueChild in (JArray) child.Value)
                         {
                             var resCreateNew = CreateNew(type);
-                            var childValue = resCreateNew.Item1;
-                            var parentValue = resCreateNew.Item2;
+                            var childValue = resCreateNew.obj;
+                            var childPkValue = resCreateNew.pkValue;
                             childIdProperty.SetValue(childValue, pkValue);
-                            var res = UpdateObjectFromJObject(parentValue, childValue,
+                            var res = UpdateObjectFromJObject(childPkValue, childValue,
                                 fieldValueChild, model, p + property.Name);
                             if (!string.IsNullOrEmpty(res.error))
                             {
@@ -1318,10 +1315,10 @@ namespace CoreMore
                     {
                         var resVal = getValueByPropertyAndValue(property, fieldValue);
                         var val = resVal.val;
-                        var error2 = resVal.error;
-                        if (!string.IsNullOrEmpty(error2))
+                        var valueError = resVal.error;
+                        if (!string.IsNullOrEmpty(valueError))
                         {
-                            fields.Add(error2);
+                            fields.Add(valueError);
                         }
 
                         property.SetValue(obj, val);
@@ -1344,10 +1341,10 @@ namespace CoreMore
                     }
                     var resVal = getValueByPropertyAndValue(defaultStrProperty, jObj);
                     var val = resVal.val;
-                    var error22 = resVal.error;
-                    if (!string.IsNullOrEmpty(error22))
+                    var valueError = resVal.error;
+                    if (!string.IsNullOrEmpty(valueError))
                     {
-                        fields.Add(error22);
+                        fields.Add(valueError);
                     }
 
                     defaultStrProperty.SetValue(obj, val);
@@ -1510,8 +1507,7 @@ namespace CoreMore
                 });
             }
 
-            TEntity changeKey = default(TEntity);
-            changeKey = JsonConvert.DeserializeObject<TEntity>(JsonConvert.SerializeObject(obj));
+            var oldObj = JsonConvert.DeserializeObject<TEntity>(JsonConvert.SerializeObject(obj));
 
             var updateObject = UpdateObjectFromJObject(model.ObjectId, obj, model.Object, new GetModel());
             var fields = updateObject.fields;
@@ -1545,13 +1541,13 @@ namespace CoreMore
 
             obj = await PreSaveAsync(obj);
 
-            var res1 = await Save(obj, new GetModel(), model.ObjectId);
+            var saveResult = await Save(obj, new GetModel(), model.ObjectId);
 
             if (_saved)
             {
-                obj = await AfterUpdateAsync(obj, changeKey);
+                obj = await AfterUpdateAsync(obj, oldObj);
             }
-            return res1;
+            return saveResult;
         }
 
         /// <summary>
@@ -1594,12 +1590,7 @@ namespace CoreMore
             {
                 if (_currentUserId == Guid.Empty && User != null)
                 {
-                    var res = Guid.Empty;
-                    Guid.TryParse(User
-                            .FindFirst(
-                                "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value,
-                        out res);
-                    _currentUserId = res;
+                    Guid.TryParse(User.FindFirst(ClaimTypes.NameIdentifier)?.Value, out _currentUserId);
                 }
 
                 return _currentUserId;
