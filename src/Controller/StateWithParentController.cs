@@ -64,12 +64,7 @@ namespace CoreMore
         /// </summary>
         protected override (IQueryable<TEntity> query, string error, ResultCode code) BaseQueryWithSystemFilterAsync(IQueryable<TEntity> query, JArray filter)
         {
-            var error = string.Empty;
-            var res = ResultCode.Success;
-
-            (query, error, res) = SetSystemFilters(query, typeParentType, ParentPropertyObjectName);
-
-            return (query, error, res);
+            return SetSystemFilters(query, typeParentType, ParentPropertyObjectName);
         }
 
         /// <summary>
@@ -78,11 +73,11 @@ namespace CoreMore
         protected (object parentId, ResultCode resultCode, string error) ParseParentId(JObject jObj)
         {
 
-            if (!jObj.TryGetValue(ParentPropertyIdName, out var _parentId))
+            if (!jObj.TryGetValue(ParentPropertyIdName, out var parentIdToken))
                 return (null, ResultCode.InternalError, "not found " + ParentPropertyIdName);
 
             //Проверяем на UUID
-            if (!Guid.TryParse(_parentId.ToString(), out var parentId))
+            if (!Guid.TryParse(parentIdToken.ToString(), out var parentId))
                 return (null, ResultCode.InternalError, ParentPropertyIdName + " not is Guid");
 
             return (parentId, ResultCode.Success, string.Empty);
@@ -126,11 +121,11 @@ namespace CoreMore
                     return Denied(parentId);
             }
 
-            bool createdUserId = typeof(Users.ICreatedUserEntity).IsAssignableFrom(typeParentType);
+            bool parentHasCreatedUser = typeof(Users.ICreatedUserEntity).IsAssignableFrom(typeParentType);
 
 
             //Только свои родители
-            if (createdUserId && (Guid)typeParentType.GetProperty("CreatedUserId").GetValue(parent) != CurrentUserId)
+            if (parentHasCreatedUser && (Guid)typeParentType.GetProperty("CreatedUserId").GetValue(parent) != CurrentUserId)
                 return Denied(parentId);
 
             return (ResultCode.Success, string.Empty);
