@@ -127,16 +127,16 @@ namespace CoreMore
 
             var str = GetText(data);
 
-            var set = JsonConvert.DeserializeObject<PDFConvertingSettings>(_PdfConvertSettings);
+            var settings = JsonConvert.DeserializeObject<PDFConvertingSettings>(_PdfConvertSettings);
 
-            var myContent = JsonConvert.SerializeObject(new GeneratePdfRequest { Html = str, PDFConvertingSettings = set });
+            var requestJson = JsonConvert.SerializeObject(new GeneratePdfRequest { Html = str, PDFConvertingSettings = settings });
 
-            var byteContent = new StringContent(myContent, Encoding.UTF8, "application/json");
-            var message = await client.PostAsync(client.BaseAddress, byteContent).Result.Content.ReadAsStringAsync();
+            var content = new StringContent(requestJson, Encoding.UTF8, "application/json");
+            var message = await client.PostAsync(client.BaseAddress, content).Result.Content.ReadAsStringAsync();
 
-            var jm = JsonConvert.DeserializeObject<JToken>(message);
+            var answer = JsonConvert.DeserializeObject<JToken>(message);
 
-            var bytes = Convert.FromBase64String(jm["base64file"].ToString());
+            var bytes = Convert.FromBase64String(answer["base64file"].ToString());
 
             return bytes;
 

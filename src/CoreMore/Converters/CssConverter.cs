@@ -12,26 +12,24 @@ namespace CoreMore.Converters
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var openCss = value.ToString();
+            var className = value.ToString();
 
-            var resultOpenCss = string.Empty;
+            var cssName = string.Empty;
             var beforeIsLetter = true;
-            for (int i = 0; i < openCss.Length; i++)
+            for (int i = 0; i < className.Length; i++)
             {
-                if (char.IsUpper(openCss[i]) || (beforeIsLetter && char.IsDigit(openCss[i])))
+                if (char.IsUpper(className[i]) || (beforeIsLetter && char.IsDigit(className[i])))
                 {
-                    if (i == 0)
-                        resultOpenCss += "";
-                    else
-                        resultOpenCss += "-";
+                    if (i != 0)
+                        cssName += "-";
                 }
 
-                resultOpenCss += openCss[i];
-                beforeIsLetter = char.IsLetter(openCss[i]);
+                cssName += className[i];
+                beforeIsLetter = char.IsLetter(className[i]);
             }
-            resultOpenCss = resultOpenCss.ToLower();
+            cssName = cssName.ToLower();
 
-            writer.WriteRawValue("\"" + resultOpenCss + "\"");
+            writer.WriteRawValue("\"" + cssName + "\"");
         }
 
         public override bool CanConvert(Type objectType)

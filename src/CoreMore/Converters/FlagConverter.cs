@@ -21,9 +21,7 @@ namespace CoreMore.Converters
                 {
                     if (char.IsUpper(s[i]) || (beforeIsLetter && char.IsDigit(s[i])))
                     {
-                        if (i == 0)
-                            cssName += "";
-                        else
+                        if (i != 0)
                             cssName += "-";
                     }
 
